@@ -6,7 +6,6 @@ using RtfPipe;
 
 using PelraVel;
 
-using PelraVel.Model;
 
 
 
@@ -25,7 +24,6 @@ using Azure.Core;
 
 using System.Xml.Serialization;
 
-using static PelraVel.NotesExportservice;
 
 
 namespace PelraVel

@@ -1,0 +1,25 @@
+// Stand-in for the EWS Managed API's autodiscover: a mailbox that the server folder's users.csv
+// holds is served by the EWS endpoint on this machine.
+using System;
+using System.Linq;
+using Microsoft.Exchange.WebServices.Data;
+
+namespace Microsoft.Exchange.WebServices.Autodiscover
+{
+    public static class EwsUrlLookup
+    {
+        public static Uri Find(string emailAddress)
+        {
+            if (!Server.Rows("users.csv").Any(row => string.Equals(row[1], emailAddress, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new AutodiscoverLocalException("The Autodiscover service couldn't be located.");
+            }
+            return new Uri("https://localhost/EWS/Exchange.asmx");
+        }
+    }
+
+    public class AutodiscoverLocalException : Exception
+    {
+        public AutodiscoverLocalException(string message) : base(message) { }
+    }
+}
