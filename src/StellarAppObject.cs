@@ -119,9 +119,7 @@ namespace PelraVel
                 Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, rootFolderId);
                 root.Load();
 
-                // DestinationMail defaults to an empty string, not null, so this branch also runs
-                // when the caller omits it. An empty SMTP address then makes the bind throw.
-                if (DestinationMail != null)
+                if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     Debugger("Destination mail available hence impersonating it with the destination user.");
                     service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
@@ -200,7 +198,7 @@ namespace PelraVel
                 Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
                 root.Load();
                 //impersonation
-                if (DestinationMail != null)
+                if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
                     Mailbox Destmailbox = new Mailbox(DestinationMail);
@@ -282,7 +280,7 @@ namespace PelraVel
                 Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
                 root.Load();
                 //impersonation
-                if (DestinationMail != null)
+                if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
                     Mailbox Destmailbox = new Mailbox(DestinationMail);
@@ -681,7 +679,7 @@ namespace PelraVel
 
                 // The switch to the destination mailbox applies only for connType 2. Other types
                 // keep impersonating Email.
-                if (connType == 2 && DestinationMail != null)
+                if (connType == 2 && !string.IsNullOrEmpty(DestinationMail))
                 {
                     Debugger("Destination mail not = to NULL");
                     Debugger("Destination Mail  = " + DestinationMail);
@@ -988,7 +986,7 @@ namespace PelraVel
         {
             try
             {
-                Ex_autoServiceNew = null;
+                Ex_autoService = null;
             }
             catch (Exception e)
             {

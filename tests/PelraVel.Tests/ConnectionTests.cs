@@ -24,6 +24,17 @@ namespace PelraVel.Tests
         [Theory]
         [InlineData(1, "")]
         [InlineData(2, "localhost")]
+        public void MailboxConnectionWithoutDestinationActsOnSource(int conntype, string url)
+        {
+            Assert.Equal("Connection created sucessfully", host.createRequiredconn_Mbox(1, conntype, Server.Alice, "secret", url));
+            host.Check_createFolder(1, "Top\\Mine", "IPF.Note");
+
+            Assert.True(Directory.Exists(Server.Dir(Server.Alice, "MsgFolderRoot", "Mine")));
+        }
+
+        [Theory]
+        [InlineData(1, "")]
+        [InlineData(2, "localhost")]
         public void WrongPasswordReturnsUnauthorized(int conntype, string url)
         {
             Assert.Contains("(401) Unauthorized", host.createRequiredconn_Mbox(1, conntype, Server.Alice, "wrong", url, Server.Bob));
@@ -62,6 +73,17 @@ namespace PelraVel.Tests
             Assert.Equal("Folder created successfully", host.Check_createFolder(connType, "Top\\Projects\\2024", "IPF.Contact"));
             Assert.Equal("IPF.Contact", Server.FolderClass(folder));
             Assert.Equal("Folder Already present", host.Check_createFolder(connType, "Top\\Projects\\2024", "IPF.Contact"));
+        }
+
+        [Fact]
+        public void CheckCreateFolderAfterDestroyExConnMakesNothing()
+        {
+            Assert.Equal("Connection created sucessfully", host.createRequiredconn_Mbox(1, 1, Server.Alice, "secret", "", Server.Bob));
+            host.DestroyExConn();
+
+            host.Check_createFolder(1, "Top\\Gone", "IPF.Note");
+
+            Assert.False(Directory.Exists(Server.Dir(Server.Bob, "MsgFolderRoot", "Gone")));
         }
 
         [Fact]
