@@ -118,7 +118,7 @@ namespace Microsoft.Exchange.WebServices.Data
     internal static class Server
     {
         internal static string Root => Path.GetFullPath(Environment.GetEnvironmentVariable("EWS_STANDIN_ROOT")
-            ?? throw new InvalidOperationException("EWS_STANDIN_ROOT names no server folder."));
+            ?? throw new InvalidOperationException("EWS_STANDIN_ROOT names no server folder.")).TrimEnd(Path.DirectorySeparatorChar);
 
         // The rows of users.csv (Name,Email Address,Password) or apps.csv (Tenant,Client Id,Secret).
         internal static List<string[]> Rows(string file)

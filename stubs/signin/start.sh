@@ -29,9 +29,7 @@ for host in login.microsoftonline.com outlook.office365.com; do
   grep -q "^127.0.0.1 $host\$" /etc/hosts || echo "127.0.0.1 $host" >> /etc/hosts
 done
 
-if [ -f "$state/signin.pid" ]; then
-  kill "$(cat "$state/signin.pid")" 2>/dev/null || true
-fi
+pkill -f "$state/bin/SignIn.dll" && sleep 1 || true
 dotnet build -c Release -o "$state/bin" "$here/SignIn.csproj" >/dev/null
 nohup dotnet "$state/bin/SignIn.dll" "$state/server.pfx" > "$state/signin.log" 2>&1 &
 echo $! > "$state/signin.pid"
