@@ -127,11 +127,15 @@ namespace Microsoft.Exchange.WebServices.Data
             return File.Exists(path) ? File.ReadAllLines(path).Skip(1).Select(line => line.Split(',')).Where(row => row.Length >= 3).ToList() : new List<string[]>();
         }
 
-        // The mailbox's own spelling of the address, which names its directory.
+        // The mailbox's own spelling of the address, which names its directory; null when it has none.
+        internal static string FindMailbox(string address)
+        {
+            return Rows("users.csv").Select(row => row[1]).FirstOrDefault(known => string.Equals(known, address, StringComparison.OrdinalIgnoreCase));
+        }
+
         internal static string Mailbox(string address)
         {
-            return Rows("users.csv").Select(row => row[1]).FirstOrDefault(known => string.Equals(known, address, StringComparison.OrdinalIgnoreCase))
-                ?? throw new ServiceResponseException("The SMTP address has no mailbox associated with it.");
+            return FindMailbox(address) ?? throw new ServiceResponseException("The SMTP address has no mailbox associated with it.");
         }
 
         internal static string MakeFolder(string dir, string folderClass)

@@ -1,7 +1,6 @@
 // Stand-in for the EWS Managed API's autodiscover: a mailbox that the server folder's users.csv
 // holds is served by the EWS endpoint on this machine.
 using System;
-using System.Linq;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace Microsoft.Exchange.WebServices.Autodiscover
@@ -10,7 +9,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
     {
         public static Uri Find(string emailAddress)
         {
-            if (!Server.Rows("users.csv").Any(row => string.Equals(row[1], emailAddress, StringComparison.OrdinalIgnoreCase)))
+            if (Server.FindMailbox(emailAddress) == null)
             {
                 throw new AutodiscoverLocalException("The Autodiscover service couldn't be located.");
             }
