@@ -767,9 +767,9 @@ namespace PelraVel
             List<EmailAddress> allUsers = new List<EmailAddress>();
             try
             {
-                // The directory is resolved with the fixed prefix "s", so only entries matching
-                // it, up to the server's resolve limit, are exported.
-                string input = "s";
+                // "SMTP:" with no address matches every directory entry that has an SMTP address,
+                // up to the server's resolve limit.
+                string input = "SMTP:";
 
                 // Resolve names and collect users
                 foreach (NameResolution resolution in Ex_autoService.ResolveName(input, ResolveNameSearchLocation.DirectoryOnly, true))

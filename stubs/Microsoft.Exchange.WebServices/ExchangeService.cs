@@ -54,8 +54,11 @@ namespace Microsoft.Exchange.WebServices.Data
         public List<NameResolution> ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails)
         {
             Authenticate();
+            // An "SMTP:" prefix, as the server reads it, matches the rest against addresses only.
+            bool smtp = nameToResolve.StartsWith("SMTP:", StringComparison.OrdinalIgnoreCase);
+            string prefix = smtp ? nameToResolve.Substring(5) : nameToResolve;
             return Server.Rows("users.csv")
-                .Where(row => row[0].StartsWith(nameToResolve, StringComparison.OrdinalIgnoreCase) || row[1].StartsWith(nameToResolve, StringComparison.OrdinalIgnoreCase))
+                .Where(row => (!smtp && row[0].StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) || row[1].StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                 .Take(100)
                 .Select(row => new NameResolution { Mailbox = new EmailAddress(row[1]) { Name = row[0] } })
                 .ToList();

@@ -11,16 +11,15 @@ namespace PelraVel.Tests
         public UserListTests() => Server.Reset();
 
         [Fact]
-        public void ExchangeUsersStartingWithSAreWrittenToCsv()
+        public void ExchangeUsersAreWrittenToCsv()
         {
-            File.AppendAllText(Path.Combine(Server.Root, "users.csv"), "Zoe,sue@pelravel.test,zoepass\n");
             host.createRequiredconn_Mbox(1, 1, Server.Alice, "secret", "", Server.Alice);
             string folder = Path.GetDirectoryName(Server.Temp("users", "")) + Path.DirectorySeparatorChar;
 
             string csv = host.WriteExchangeUsersToCsv(folder);
 
             Assert.Equal(folder + "ExchangeUsers.csv", csv);
-            Assert.Equal(new[] { "Name,Email Address", "Sam Stone,sam@pelravel.test", "Zoe,sue@pelravel.test" }, File.ReadAllLines(csv));
+            Assert.Equal(new[] { "Name,Email Address", "Alice,alice@pelravel.test", "Bob,bob@pelravel.test", "Sam Stone,sam@pelravel.test" }, File.ReadAllLines(csv));
         }
 
         [Fact]
