@@ -720,7 +720,11 @@ namespace PelraVel
                 {
                     Debugger("target folder id = null now creating folder at the given path");
                     Debugger("Inside Check_createFolder Folder type : " + FolderType);
-                    CreateFolders(ConnType, Folderpath, FolderType);
+                    if (CreateFolders(ConnType, Folderpath, FolderType) == null)
+                    {
+                        Debugger("Folder not created");
+                        return "Folder not created";
+                    }
                     Debugger("Folder created successfully");
                     return "Folder created successfully";
                 }

@@ -81,8 +81,7 @@ namespace PelraVel.Tests
             Assert.Equal("Connection created sucessfully", host.createRequiredconn_Mbox(1, 1, Server.Alice, "secret", "", Server.Bob));
             host.DestroyExConn();
 
-            host.Check_createFolder(1, "Top\\Gone", "IPF.Note");
-
+            Assert.Equal("Folder not created", host.Check_createFolder(1, "Top\\Gone", "IPF.Note"));
             Assert.False(Directory.Exists(Server.Dir(Server.Bob, "MsgFolderRoot", "Gone")));
         }
 
