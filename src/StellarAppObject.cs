@@ -2827,14 +2827,16 @@ namespace PelraVel
                 {
                     appointment.ItemClass = appointmentFields.ItemClass;
                 }
-                // Every imported appointment gets a weekly recurrence on its start weekday,
-                // limited to 10 occurrences, whatever the exported recurrence fields hold. Without
-                // a start value, appointment.Start is read while unset, which throws and lands in
-                // the catch block.
+                // An appointment marked recurring gets a weekly recurrence on its start weekday,
+                // limited to 10 occurrences. Without a start value, appointment.Start is read
+                // while unset, which throws and lands in the catch block.
                 DayOfTheWeek[] dayOfTheWeeks = { (DayOfTheWeek)appointment.Start.DayOfWeek };
-                appointment.Recurrence = new Recurrence.WeeklyPattern(appointment.Start.Date, 1, dayOfTheWeeks);
-                appointment.Recurrence.StartDate = appointment.Start.Date;
-                appointment.Recurrence.NumberOfOccurrences = 10;
+                if (appointmentFields.Recurring != null && bool.TryParse(appointmentFields.Recurring, out bool isRecurring) && isRecurring)
+                {
+                    appointment.Recurrence = new Recurrence.WeeklyPattern(appointment.Start.Date, 1, dayOfTheWeeks);
+                    appointment.Recurrence.StartDate = appointment.Start.Date;
+                    appointment.Recurrence.NumberOfOccurrences = 10;
+                }
                 if (appointmentFields.ResponseRequested != null && bool.TryParse(appointmentFields.ResponseRequested, out bool isResponseRequested))
                 {
                     appointment.IsResponseRequested = isResponseRequested;

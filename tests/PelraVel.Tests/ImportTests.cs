@@ -118,10 +118,22 @@ namespace PelraVel.Tests
             Assert.Equal("2024-03-05T14:30:00", (string)appointment.Element("Start"));
             Assert.Equal("Room 4", (string)appointment.Element("Location"));
             Assert.Equal("High", (string)appointment.Element("Importance"));
-            Assert.Equal("10", (string)appointment.Element("Recurrence").Element("NumberOfOccurrences"));
+            Assert.Null(appointment.Element("Recurrence"));
             Assert.Equal("Bring notes", (string)appointment.Element("Body").Element("Text"));
             AssertAttachment(appointment, "Meetings", "agenda");
             Assert.False(File.Exists(xml) || File.Exists(attachment));
+        }
+
+        [Fact]
+        public void RecurringAppointmentRepeatsWeeklyOnItsStartDay()
+        {
+            host.Check_createFolder(1, "Top\\Meetings", "IPF.Appointment");
+
+            host.Ex_SaveAppointment(1, "Top\\Meetings", Server.Temp("appointment.xml", "<a><subject1>Standup</subject1><start>Tue, 05 Mar 2024 09:00:00</start><recurring>true</recurring></a>"));
+
+            XElement recurrence = Single(Folder("Meetings")).Element("Recurrence");
+            Assert.Equal("Tuesday", (string)recurrence.Element("DaysOfTheWeek").Element("Value"));
+            Assert.Equal("10", (string)recurrence.Element("NumberOfOccurrences"));
         }
 
         [Fact]
