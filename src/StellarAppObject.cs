@@ -2044,8 +2044,7 @@ namespace PelraVel
                 if (nContact_Fields.business_homepage != null) { contact.BusinessHomePage = nContact_Fields.business_homepage; }
                 if (nContact_Fields.department != null) { contact.Department = nContact_Fields.department; }
                 if (nContact_Fields.office_loc != null) { contact.OfficeLocation = nContact_Fields.office_loc; }
-                // Sensitivity is always Confidential. The value read from the XML is not applied.
-                contact.Sensitivity = Sensitivity.Confidential;
+                if (nContact_Fields.sensitivity != null && Enum.TryParse(nContact_Fields.sensitivity, true, out Sensitivity sensitivity)) { contact.Sensitivity = sensitivity; }
 
                 if (nContact_Fields.birthday != null && !string.IsNullOrEmpty(nContact_Fields.birthday))
                 {
@@ -3717,10 +3716,9 @@ namespace PelraVel
                 {
                     notes.Categories.Add(notesfields.Category);
                 }
-                if (notesfields.IsRead != null)
+                if (notesfields.IsRead != null && bool.TryParse(notesfields.IsRead, out bool isReadValue))
                 {
-                    // The parsed read state is never applied to the note item.
-                    bool.TryParse(notesfields.IsRead, out bool isReadValue);
+                    notes.IsRead = isReadValue;
                 }
 
                 if (notesfields.ItemClass != null)
