@@ -1354,10 +1354,10 @@ namespace PelraVel
                         else
                         {
                             Debugger($"Folder '{folders[i]}' not found.");
-                            // A missing segment sets folderId to null, but the loop keeps going.
-                            // The next FindFolders call then runs with a null parent and throws,
-                            // which lands in the catch block and deletes the EML file.
+                            // A missing segment ends the walk, so nothing is saved and the EML
+                            // file is kept.
                             folderId = null;
+                            break;
                         }
                     }
 
@@ -1393,6 +1393,7 @@ namespace PelraVel
                         {
                             Debugger($"Folder '{folders[i]}' not found.");
                             folderId = null;
+                            break;
                         }
                     }
 
@@ -1428,6 +1429,7 @@ namespace PelraVel
                         {
                             Debugger($"Folder '{folders[i]}' not found.");
                             folderId = null;
+                            break;
                         }
                     }
 
@@ -1844,13 +1846,14 @@ namespace PelraVel
             {
                 Debugger("Exception: This is the Error message from ReadXmlContacts : " + e.Message);
                 File.SetAttributes(path, FileAttributes.Normal);
+                throw;
             }
         }
 
         /// <summary>
         /// Conntype 1 imports under the mailbox root, 2 under public folders, 3 under the archive.
-        /// Any other value leaves the target null, and the XML and attachments are deleted without
-        /// saving.
+        /// Any other value, or a path that is not found, leaves the target null: nothing is saved,
+        /// the XML and attachments are kept, and the status is error.
         /// </summary>
         [ComVisible(true)]
         public void Ex_SaveContacts(int Conntype, string FolderPath, string XMLFilePath)
@@ -2153,8 +2156,10 @@ namespace PelraVel
                     Debugger("Target folder id not null now saving contact");
                     contact.Save(targetFolder);
                 }
-                // The XML file and the attachment files are deleted even when no target folder was
-                // found and nothing was saved, so the imported data is then lost.
+                else
+                {
+                    throw new Exception("Folder '" + FolderPath + "' not found.");
+                }
                 if (File.Exists(XMLFilePath))
                 {
                     Debugger("XMl file exists, Removing XML File ");
@@ -2174,15 +2179,13 @@ namespace PelraVel
                 }
 
                 Debugger("Freeing contact structure");
-                // The structure is cleared only on success. After an exception the old values stay
-                // and are merged into the next contact, for any field missing from the next XML.
                 FreeContactStructure();
             }
             catch (Exception e)
             {
-                // The status is set before the fallback is tried, so a fallback that succeeds
-                // still leaves "error" or "401" as the last export status. A 401 is detected by
-                // the text "401" in the exception message.
+                // The status is set before the fallback is tried, and a fallback that succeeds
+                // sets it back to success. A 401 is detected by the text "401" in the exception
+                // message.
                 if (e.Message.Contains("401"))
                 {
                     _lastExportStatus = "401";
@@ -2208,6 +2211,7 @@ namespace PelraVel
                         Thread.Sleep(1000);
 
                         contact.Move(targetFolder);
+                        _lastExportStatus = "success";
                     }
                     catch (Exception o)
                     {
@@ -2226,13 +2230,12 @@ namespace PelraVel
                 {
                     Debugger("Exception : An error occurred: " + e.Message);
                 }
+                FreeContactStructure();
             }
         }
 
         /// <summary>
-        /// Only the fields the import reads are cleared. The rtfBody, HTMLBody, plainbody and
-        /// fileas fields are not reset here, so they carry over to the next contact whose XML lacks
-        /// them.
+        /// Only the fields the import reads are cleared.
         /// </summary>
         public void FreeContactStructure()
         {
@@ -2318,6 +2321,10 @@ namespace PelraVel
                 nContact_Fields.location = null;
                 nContact_Fields.computer_name = null;
                 nContact_Fields.ftp_site = null;
+                nContact_Fields.fileas = null;
+                nContact_Fields.rtfBody = null;
+                nContact_Fields.HTMLBody = null;
+                nContact_Fields.plainbody = null;
 
             }
             catch (Exception e)
@@ -2921,6 +2928,10 @@ namespace PelraVel
                     appointment.Save(targetFolder, SendInvitationsMode.SendToNone);
                     Debugger("appointment created successfully!");
                 }
+                else
+                {
+                    throw new Exception("Folder '" + FolderPath + "' not found.");
+                }
                 if (File.Exists(XMLFilePath))
                 {
                     Debugger("XMl file exists, Removing XML File ");
@@ -2961,13 +2972,10 @@ namespace PelraVel
                 {
                     Debugger("Exception : An error occurred: " + ex.Message);
                 }
+                FreeAppointmentStructure();
             }
         }
 
-        /// <summary>
-        /// The body fields, RecipientSmtp and Recipentsflags are not reset, so they carry over to
-        /// the next appointment unless its XML sets them.
-        /// </summary>
         public void FreeAppointmentStructure()
         {
             appointmentFields.Subject1 = null;
@@ -3001,6 +3009,11 @@ namespace PelraVel
             appointmentFields.MeetingWorkspaceURL = null;
             appointmentFields.ResponseRequested = null;
             appointmentFields.Resources = null;
+            appointmentFields.Recipentsflags = null;
+            appointmentFields.RecipientSmtp = null;
+            appointmentFields.rtfBody = null;
+            appointmentFields.HTMLBody = null;
+            appointmentFields.plainbody = null;
         }
 
         /// <summary>
@@ -3158,6 +3171,7 @@ namespace PelraVel
             {
                 Debugger("Exception : Inside ReadTasksXML : " + e.Message);
                 File.SetAttributes(path, FileAttributes.Normal);
+                throw;
             }
 
         }
@@ -3412,6 +3426,10 @@ namespace PelraVel
                     task.Save(targetFolder);
                     Debugger("Tasks saved successfullt in the target folder");
                 }
+                else
+                {
+                    throw new Exception("Folder '" + FolderPath + "' not found.");
+                }
                 if (File.Exists(XMLFilePath))
                 {
                     Debugger("XMl file exists, Removing XML File ");
@@ -3451,14 +3469,11 @@ namespace PelraVel
                 {
                     Debugger("Exception : An error occurred: " + e.Message);
                 }
+                FreeTasksStructure();
             }
         }
 
 
-        /// <summary>
-        /// The body fields are not reset here and carry over to the next task unless its XML
-        /// supplies them.
-        /// </summary>
         public void FreeTasksStructure()
         {
             tasksFields.Subject = null;
@@ -3482,6 +3497,9 @@ namespace PelraVel
             tasksFields.ReminderPlaySound = null;
             tasksFields.TaskRole = null;
             tasksFields.TotalWork = null;
+            tasksFields.rtfBody = null;
+            tasksFields.HTMLBody = null;
+            tasksFields.plainbody = null;
         }
 
         /// <summary>
@@ -3573,6 +3591,7 @@ namespace PelraVel
             {
                 Debugger("Exception : Inside ReadNotesXML : " + e.Message);
                 File.SetAttributes(path, FileAttributes.Normal);
+                throw;
             }
         }
 
@@ -3735,6 +3754,10 @@ namespace PelraVel
                     notes.Save(targetFolder);
                     Debugger("Notes saved successfully");
                 }
+                else
+                {
+                    throw new Exception("Folder '" + FolderPath + "' not found.");
+                }
                 if (File.Exists(XMLFilePath))
                 {
                     Debugger("XMl file exists, Removing XML File ");
@@ -3746,11 +3769,12 @@ namespace PelraVel
             catch (Exception ex)
             {
                 Debugger("An error occurred: " + ex.Message);
+                FreeNotesStructure();
             }
         }
 
         /// <summary>
-        /// Color and the three body fields are not reset. Subject and the other fields read are.
+        /// Color is not reset. Subject and the other fields read are.
         /// </summary>
         public void FreeNotesStructure()
         {
@@ -3760,6 +3784,9 @@ namespace PelraVel
             notesfields.ItemClass = null;
             notesfields.DoNotAutoArchive = null;
             notesfields.Category = null;
+            notesfields.rtfBody = null;
+            notesfields.HTMLBody = null;
+            notesfields.plainbody = null;
         }
 
         /// <summary>
@@ -3830,11 +3857,8 @@ namespace PelraVel
                         journalfields.CcRecipients = CcRecipients.InnerText;
                     if (BccRecipients != null)
                         journalfields.BccRecipients = BccRecipients.InnerText;
-                    // This condition tests the field itself, not the XML node.
-                    // journalfields.ItemClass is never cleared, so it keeps whatever it held
-                    // before the call.
-                    if (journalfields.ItemClass != null)
-                        journalfields.ItemClass = "IPF.Activity";
+                    if (itemclass != null)
+                        journalfields.ItemClass = itemclass.InnerText;
                     if (category != null)
                         journalfields.Category = category.InnerText;
                     XmlNodeList attachmentNodes = xmlFile.SelectNodes("//AttachmentPath");
@@ -3853,6 +3877,7 @@ namespace PelraVel
             {
                 Debugger("Exception : Inside ReadJournalXml : " + e.Message);
                 File.SetAttributes(path, FileAttributes.Normal);
+                throw;
             }
         }
 
@@ -4045,6 +4070,10 @@ namespace PelraVel
                     journal.Save(targetFolder);
                     Debugger("Journal created successfully!");
                 }
+                else
+                {
+                    throw new Exception("Folder '" + FolderPath + "' not found.");
+                }
                 if (File.Exists(XMLFilePath))
                 {
                     Debugger("XMl file exists, Removing XML File ");
@@ -4084,12 +4113,12 @@ namespace PelraVel
                 {
                     Debugger("Exception : An error occurred: " + ex.Message);
                 }
+                FreeJournalStructure();
             }
         }
 
         /// <summary>
-        /// IsRead and ItemClass are not cleared here, which affects the ItemClass check at the next
-        /// read.
+        /// IsRead is not cleared here.
         /// </summary>
         public void FreeJournalStructure()
         {
@@ -4099,6 +4128,7 @@ namespace PelraVel
             journalfields.CcRecipients = null;
             journalfields.BccRecipients = null;
             journalfields.Category = null;
+            journalfields.ItemClass = null;
             journalfields.rtfBody = null;
             journalfields.HTMLBody = null;
             journalfields.plainbody = null;

@@ -22,6 +22,18 @@ namespace PelraVel.Tests
 
         static XElement Single(params string[] folder) => Assert.Single(Server.Items(folder));
 
+        void Import(string folderClass, string folder, string xml)
+        {
+            switch (folderClass)
+            {
+                case "IPF.Contact": host.Ex_SaveContacts(1, folder, xml); break;
+                case "IPF.Appointment": host.Ex_SaveAppointment(1, folder, xml); break;
+                case "IPF.Task": host.Ex_SaveTasks(1, folder, xml); break;
+                case "IPF.StickyNote": host.Ex_SaveNotes(1, folder, xml); break;
+                default: host.Ex_SaveJournal(1, folder, xml); break;
+            }
+        }
+
         static void AssertAttachment(XElement item, string folder, string content)
         {
             string name = (string)item.Element("Attachment");
@@ -45,12 +57,14 @@ namespace PelraVel.Tests
             Assert.False(File.Exists(eml));
         }
 
-        [Fact]
-        public void SendEmlEmailToMissingFolderReturnsFalse()
+        [Theory]
+        [InlineData("Top\\Nowhere")]
+        [InlineData("Top\\Nowhere\\Inbox")]
+        public void SendEmlEmailToMissingFolderReturnsFalse(string path)
         {
             string eml = Server.Temp("mail.eml", "Subject: Lost\r\n\r\n");
 
-            Assert.False(host.SendEmlEmail(1, eml, Server.Bob, "Top\\Nowhere", "ipm.note"));
+            Assert.False(host.SendEmlEmail(1, eml, Server.Bob, path, "ipm.note"));
             Assert.True(File.Exists(eml));
         }
 
@@ -84,10 +98,59 @@ namespace PelraVel.Tests
         {
             host.Check_createFolder(1, "Top\\Mail", "IPF.Note");
 
-            host.Ex_SaveContacts(1, "Top\\Mail", Server.Temp("contact.xml", "<contact><first_name>Moved</first_name></contact>"));
+            host.Ex_SaveContacts(1, "Top\\Mail", Server.Temp("contact.xml", "<contact><first_name>Moved</first_name><surname>First</surname></contact>"));
+            host.Ex_SaveContacts(1, "Top\\Mail", Server.Temp("contact.xml", "<contact><first_name>Next</first_name></contact>"));
 
-            Assert.Equal("Moved", (string)Single(Folder("Mail")).Element("GivenName"));
+            Assert.Equal("First", (string)Server.Items(Folder("Mail")).Single(c => (string)c.Element("GivenName") == "Moved").Element("Surname"));
+            Assert.Null(Server.Items(Folder("Mail")).Single(c => (string)c.Element("GivenName") == "Next").Element("Surname"));
             Assert.Empty(Server.Items(Folder("Contacts")));
+        }
+
+        // A folder that is not there, or an XML file that does not parse, saves nothing and keeps the file.
+        [Theory]
+        [InlineData("IPF.Contact", "Top\\Nowhere", "<i><first_name>Lost</first_name></i>")]
+        [InlineData("IPF.Contact", "Top\\Items", "<i><first_name>Broken")]
+        [InlineData("IPF.Appointment", "Top\\Nowhere", "<i><start>Tue, 05 Mar 2024 14:30:00</start></i>")]
+        [InlineData("IPF.Task", "Top\\Nowhere", "<i><subject1>Lost</subject1></i>")]
+        [InlineData("IPF.Task", "Top\\Items", "<i><subject1>Broken")]
+        [InlineData("IPF.StickyNote", "Top\\Nowhere", "<i><subject1>Lost</subject1></i>")]
+        [InlineData("IPF.StickyNote", "Top\\Items", "<i><subject1>Broken")]
+        [InlineData("IPF.Journal", "Top\\Nowhere", "<i><subject1>Lost</subject1></i>")]
+        [InlineData("IPF.Journal", "Top\\Items", "<i><subject1>Broken")]
+        public void ItemThatIsNotSavedKeepsItsXml(string folderClass, string path, string content)
+        {
+            host.Check_createFolder(1, "Top\\Items", folderClass);
+            string xml = Server.Temp("item.xml", content);
+
+            Import(folderClass, path, xml);
+
+            Assert.Empty(Server.Items(Folder("Items")));
+            Assert.True(File.Exists(xml));
+            if (folderClass == "IPF.Contact")
+            {
+                Assert.Equal("error", host.GetLastExportStatus());
+            }
+        }
+
+        [Theory]
+        [InlineData("IPF.Contact")]
+        [InlineData("IPF.Appointment")]
+        [InlineData("IPF.Task")]
+        [InlineData("IPF.StickyNote")]
+        [InlineData("IPF.Journal")]
+        public void FieldsOfOneItemDoNotCarryOverToTheNext(string folderClass)
+        {
+            const string start = "<start>Tue, 05 Mar 2024 14:30:00</start>";
+            host.Check_createFolder(1, "Top\\One", folderClass);
+            host.Check_createFolder(1, "Top\\Two", folderClass);
+
+            Import(folderClass, "Top\\One", Server.Temp("one.xml", $"<i>{start}<plainbody>Private</plainbody><fileas>One</fileas><itemclass>IPM.Activity</itemclass></i>"));
+            Import(folderClass, "Top\\Two", Server.Temp("two.xml", $"<i>{start}</i>"));
+
+            XElement second = Single(Folder("Two"));
+            Assert.Null(second.Element("Body"));
+            Assert.Null(second.Element("FileAs"));
+            Assert.NotEqual("IPM.Activity", (string)second.Element("ItemClass"));
         }
 
         [Fact]
@@ -214,12 +277,13 @@ namespace PelraVel.Tests
             host.Check_createFolder(1, "Top\\Journal", "IPF.Journal");
             string attachment = Server.Temp("call.txt", "call log");
             string xml = Server.Temp("journal.xml", $@"<journal><subject1>Phone call</subject1><sender_name>carol@pelravel.test</sender_name>
-                <to_recipients>dave@pelravel.test</to_recipients><rtfbody>{Rtf}</rtfbody><AttachmentPath>{attachment}</AttachmentPath></journal>");
+                <to_recipients>dave@pelravel.test</to_recipients><itemclass>IPM.Activity</itemclass><rtfbody>{Rtf}</rtfbody><AttachmentPath>{attachment}</AttachmentPath></journal>");
 
             host.Ex_SaveJournal(1, "Top\\Journal", xml);
 
             XElement journal = Single(Folder("Journal"));
             Assert.Equal("Phone call", (string)journal.Element("Subject"));
+            Assert.Equal("IPM.Activity", (string)journal.Element("ItemClass"));
             Assert.Equal("carol@pelravel.test", (string)journal.Element("From").Element("Address"));
             Assert.Equal("dave@pelravel.test", (string)journal.Element("ToRecipients").Element("Value"));
             Assert.Contains("Met at the fair.", (string)journal.Element("Body").Element("Text"));
