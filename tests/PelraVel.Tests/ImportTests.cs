@@ -199,15 +199,17 @@ namespace PelraVel.Tests
             Assert.Equal("10", (string)recurrence.Element("NumberOfOccurrences"));
         }
 
-        [Fact]
-        public void AppointmentForNonCalendarFolderIsMovedThereFromCalendar()
+        [Theory]
+        [InlineData("IPF.Appointment", "Calendar")]
+        [InlineData("IPF.Task", "Tasks")]
+        public void ItemForFolderOfOtherClassIsMovedThereFromItsDefaultFolder(string folderClass, string defaultFolder)
         {
             host.Check_createFolder(1, "Top\\Mail", "IPF.Note");
 
-            host.Ex_SaveAppointment(1, "Top\\Mail", Server.Temp("appointment.xml", "<a><subject1>Moved</subject1><start>Tue, 05 Mar 2024 14:30:00</start></a>"));
+            Import(folderClass, "Top\\Mail", Server.Temp("item.xml", "<i><subject1>Moved</subject1><start>Tue, 05 Mar 2024 14:30:00</start></i>"));
 
             Assert.Equal("Moved", (string)Single(Folder("Mail")).Element("Subject"));
-            Assert.Empty(Server.Items(Folder("Calendar")));
+            Assert.Empty(Server.Items(Folder(defaultFolder)));
         }
 
         [Fact]
@@ -240,17 +242,6 @@ namespace PelraVel.Tests
             Assert.Equal("<b>now</b>", (string)task.Element("Body").Element("Text"));
             AssertAttachment(task, "Todo", "plan");
             Assert.False(File.Exists(xml) || File.Exists(attachment));
-        }
-
-        [Fact]
-        public void TaskForNonTaskFolderIsMovedThereFromTasks()
-        {
-            host.Check_createFolder(1, "Top\\Mail", "IPF.Note");
-
-            host.Ex_SaveTasks(1, "Top\\Mail", Server.Temp("task.xml", "<task><subject1>Moved</subject1></task>"));
-
-            Assert.Equal("Moved", (string)Single(Folder("Mail")).Element("Subject"));
-            Assert.Empty(Server.Items(Folder("Tasks")));
         }
 
         [Fact]
