@@ -946,8 +946,8 @@ namespace PelraVel
             try
             {
                 DateTime localDate = DateTime.Now;
-                String outputTimeIn12 = localDate.ToString("dd-MM-yyyy HH:mm:ss.fff");
-                string inp = "[" + outputTimeIn12 + "]" + "\t" + str;
+                String outputTime = localDate.ToString("dd-MM-yyyy HH:mm:ss.fff");
+                string inp = "[" + outputTime + "]" + "\t" + str;
 
                 //getting executing path
                 string exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
@@ -1486,8 +1486,8 @@ namespace PelraVel
                 Debugger("Item class : " + email.ItemClass);
                 // This extended property is set on every imported message, whatever its class, and
                 // before the save, so the value is stored together with the MIME content.
-                ExtendedPropertyDefinition PidTagMessageStatus = new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer);
-                email.SetExtendedProperty(PidTagMessageStatus, 1);
+                ExtendedPropertyDefinition PidTagMessageFlags = new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer);
+                email.SetExtendedProperty(PidTagMessageFlags, 1);
 
 
 
@@ -1649,7 +1649,7 @@ namespace PelraVel
                     XmlNode location = xmlFile.SelectSingleNode("//location");
                     XmlNode computerName = xmlFile.SelectSingleNode("//computer_name");
                     XmlNode ftpSite = xmlFile.SelectSingleNode("//ftp_site");
-                    XmlNode refBody = xmlFile.SelectSingleNode("//rtfbody");
+                    XmlNode rtfBody = xmlFile.SelectSingleNode("//rtfbody");
 
                     XmlNode plainBody = xmlFile.SelectSingleNode("//plainbody");
                     XmlNode htmlBody = xmlFile.SelectSingleNode("//htmlbody");
@@ -1828,8 +1828,8 @@ namespace PelraVel
                     if (fileAs != null)
                     { nContact_Fields.fileas = fileAs.InnerText; }
 
-                    if (refBody != null)
-                    { nContact_Fields.rtfBody = refBody.InnerText; }
+                    if (rtfBody != null)
+                    { nContact_Fields.rtfBody = rtfBody.InnerText; }
                     if (htmlBody != null)
                     { nContact_Fields.HTMLBody = htmlBody.InnerText; }
                     if (plainBody != null)
@@ -2114,8 +2114,8 @@ namespace PelraVel
                 if (nContact_Fields.business_po_box != null) { ExtendedPropertyDefinition businessPoBox = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Address, 0x804A, MapiPropertyType.String); contact.SetExtendedProperty(businessPoBox, nContact_Fields.business_po_box); }
                 if (nContact_Fields.home_po_box != null) { ExtendedPropertyDefinition homePoBox = new ExtendedPropertyDefinition(0x3A5E, MapiPropertyType.String); contact.SetExtendedProperty(homePoBox, nContact_Fields.home_po_box); }
                 if (nContact_Fields.other_po_box != null) { ExtendedPropertyDefinition otherPoBox = new ExtendedPropertyDefinition(0x3A64, MapiPropertyType.String); contact.SetExtendedProperty(otherPoBox, nContact_Fields.other_po_box); }
-                if (nContact_Fields.gov_id != null) { ExtendedPropertyDefinition f = new ExtendedPropertyDefinition(0x3A07, MapiPropertyType.String); contact.SetExtendedProperty(f, nContact_Fields.gov_id); }
-                if (nContact_Fields.org_id != null) { ExtendedPropertyDefinition r = new ExtendedPropertyDefinition(0x3A10, MapiPropertyType.String); contact.SetExtendedProperty(r, nContact_Fields.org_id); }
+                if (nContact_Fields.gov_id != null) { ExtendedPropertyDefinition govIdProperty = new ExtendedPropertyDefinition(0x3A07, MapiPropertyType.String); contact.SetExtendedProperty(govIdProperty, nContact_Fields.gov_id); }
+                if (nContact_Fields.org_id != null) { ExtendedPropertyDefinition orgIdProperty = new ExtendedPropertyDefinition(0x3A10, MapiPropertyType.String); contact.SetExtendedProperty(orgIdProperty, nContact_Fields.org_id); }
                 if (nContact_Fields.referredby != null) { ExtendedPropertyDefinition refBY = new ExtendedPropertyDefinition(0x3A47, MapiPropertyType.String); contact.SetExtendedProperty(refBY, nContact_Fields.referredby); }
                 if (nContact_Fields.hobbies != null) { ExtendedPropertyDefinition hobbies = new ExtendedPropertyDefinition(0x3A43, MapiPropertyType.String); contact.SetExtendedProperty(hobbies, nContact_Fields.hobbies); }
                 if (nContact_Fields.location != null) { ExtendedPropertyDefinition location = new ExtendedPropertyDefinition(0x3A0D, MapiPropertyType.String); contact.SetExtendedProperty(location, nContact_Fields.location); }
@@ -2535,7 +2535,7 @@ namespace PelraVel
                     XmlNode iconindex = xmlFile.SelectSingleNode("//icon_index");
                     XmlNode attendees = xmlFile.SelectSingleNode("//attendees");
 
-                    XmlNode refBody = xmlFile.SelectSingleNode("//rtfbody");
+                    XmlNode rtfBody = xmlFile.SelectSingleNode("//rtfbody");
                     XmlNode plainBody = xmlFile.SelectSingleNode("//plainbody");
                     XmlNode htmlBody = xmlFile.SelectSingleNode("//htmlbody");
 
@@ -2551,8 +2551,8 @@ namespace PelraVel
                     }
                     if (strSmtpAddress != null)
                         appointmentFields.RecipientSmtp = strSmtpAddress.InnerText;
-                    if (refBody != null)
-                        appointmentFields.rtfBody = refBody.InnerText;
+                    if (rtfBody != null)
+                        appointmentFields.rtfBody = rtfBody.InnerText;
                     if (htmlBody != null)
                         appointmentFields.HTMLBody = htmlBody.InnerText;
                     if (plainBody != null)
@@ -3097,7 +3097,7 @@ namespace PelraVel
                     XmlNode taskrole = xmlFile.SelectSingleNode("//taskrole");
                     XmlNode totalwork = xmlFile.SelectSingleNode("//totalwork");
 
-                    XmlNode refBody = xmlFile.SelectSingleNode("//rtfbody");
+                    XmlNode rtfBody = xmlFile.SelectSingleNode("//rtfbody");
                     XmlNode plainBody = xmlFile.SelectSingleNode("//plainbody");
                     XmlNode htmlBody = xmlFile.SelectSingleNode("//htmlbody");
 
@@ -3105,9 +3105,9 @@ namespace PelraVel
                     {
                         tasksFields.Subject = subject.InnerText;
                     }
-                    if (refBody != null)
+                    if (rtfBody != null)
                     {
-                        tasksFields.rtfBody = refBody.InnerText;
+                        tasksFields.rtfBody = rtfBody.InnerText;
                     }
                     if (htmlBody != null)
                     {
@@ -3554,16 +3554,16 @@ namespace PelraVel
                     XmlNode donotautoarchive = xmlFile.SelectSingleNode("//donotautoarchive");
                     XmlNode category = xmlFile.SelectSingleNode("//category");
                     XmlNode color = xmlFile.SelectSingleNode("//color");
-                    XmlNode refBody = xmlFile.SelectSingleNode("//rtfbody");
+                    XmlNode rtfBody = xmlFile.SelectSingleNode("//rtfbody");
                     XmlNode plainBody = xmlFile.SelectSingleNode("//plainbody");
                     XmlNode htmlBody = xmlFile.SelectSingleNode("//htmlbody");
                     if (subject != null)
                     {
                         notesfields.Subject1 = subject.InnerText;
                     }
-                    if (refBody != null)
+                    if (rtfBody != null)
                     {
-                        notesfields.rtfBody = refBody.InnerText;
+                        notesfields.rtfBody = rtfBody.InnerText;
                     }
                     if (htmlBody != null)
                     {
@@ -3829,7 +3829,7 @@ namespace PelraVel
                     XmlNode BccRecipients = xmlFile.SelectSingleNode("//bcc_recipients");
                     XmlNode itemclass = xmlFile.SelectSingleNode("//itemclass");
                     XmlNode category = xmlFile.SelectSingleNode("//category");
-                    XmlNode refBody = xmlFile.SelectSingleNode("//rtfbody");
+                    XmlNode rtfBody = xmlFile.SelectSingleNode("//rtfbody");
                     XmlNode plainBody = xmlFile.SelectSingleNode("//plainbody");
                     XmlNode htmlBody = xmlFile.SelectSingleNode("//htmlbody");
 
@@ -3837,9 +3837,9 @@ namespace PelraVel
                     {
                         journalfields.Subject = subject1.InnerText;
                     }
-                    if (refBody != null)
+                    if (rtfBody != null)
                     {
-                        journalfields.rtfBody = refBody.InnerText;
+                        journalfields.rtfBody = rtfBody.InnerText;
                     }
                     if (htmlBody != null)
                     {
