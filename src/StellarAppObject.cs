@@ -116,7 +116,7 @@ namespace PelraVel
 
                 // The binds are there only as connectivity checks. Any failure throws into the
                 // catch, which records the message and returns null.
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, rootFolderId);
+                Folder root = Folder.Bind(service, rootFolderId);
                 root.Load();
 
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -139,7 +139,7 @@ namespace PelraVel
                         destinationFolderId = new FolderId(WellKnownFolderName.MsgFolderRoot, destinationMailbox);
                     }
 
-                    Microsoft.Exchange.WebServices.Data.Folder root2 = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, destinationFolderId);
+                    Folder root2 = Folder.Bind(service, destinationFolderId);
                     root2.Load();
                 }
 
@@ -195,7 +195,7 @@ namespace PelraVel
                     Debugger("No connecting to point hence connecting to primary mailbox only.");
                     folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, mailbox);
                 }
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
+                Folder root = Folder.Bind(service, folderid);
                 root.Load();
                 //impersonation
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -213,7 +213,7 @@ namespace PelraVel
                         Debugger("Connection To is none connecting to Msg mailbox root.");
                         folderid2 = new FolderId(WellKnownFolderName.MsgFolderRoot, Destmailbox);
                     }
-                    Microsoft.Exchange.WebServices.Data.Folder root2 = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid2);
+                    Folder root2 = Folder.Bind(service, folderid2);
                     root2.Load();
                 }
                 return service;
@@ -277,7 +277,7 @@ namespace PelraVel
                     Debugger("No connecting to point hence connecting to primary mailbox only.");
                     folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, mailbox);
                 }
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
+                Folder root = Folder.Bind(service, folderid);
                 root.Load();
                 //impersonation
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -295,7 +295,7 @@ namespace PelraVel
                         Debugger("Connection To is none connecting to Msg mailbox root.");
                         folderid2 = new FolderId(WellKnownFolderName.MsgFolderRoot, Destmailbox);
                     }
-                    Microsoft.Exchange.WebServices.Data.Folder root2 = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid2);
+                    Folder root2 = Folder.Bind(service, folderid2);
                     root2.Load();
                 }
                 return service;
@@ -386,7 +386,7 @@ namespace PelraVel
                 // impersonated user's default public folder hierarchy.
                 FolderId folderid = new FolderId(WellKnownFolderName.PublicFoldersRoot);
 
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
+                Folder root = Folder.Bind(service, folderid);
                 root.Load();
 
                 return service;
@@ -417,7 +417,7 @@ namespace PelraVel
                 Mailbox sourceMailbox = new Mailbox(email);
                 FolderId rootFolderId = new FolderId(WellKnownFolderName.PublicFoldersRoot);
 
-                Microsoft.Exchange.WebServices.Data.Folder root2 = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, rootFolderId);
+                Folder root2 = Folder.Bind(service, rootFolderId);
                 root2.Load();
                 return service;
 
@@ -602,7 +602,7 @@ namespace PelraVel
 
                 Mailbox mailbox = new Mailbox(Email);
                 FolderId folderid = new FolderId(WellKnownFolderName.PublicFoldersRoot, mailbox);
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
+                Folder root = Folder.Bind(service, folderid);
                 root.Load();
                 Debugger("Root folder Name : " + root.DisplayName);
 
@@ -670,7 +670,7 @@ namespace PelraVel
 
                 Mailbox mailbox = new Mailbox(Email);
                 FolderId folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, mailbox);
-                Microsoft.Exchange.WebServices.Data.Folder root = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid);
+                Folder root = Folder.Bind(service, folderid);
                 root.Load();
                 Debugger("Root folder Name : " + root.DisplayName);
 
@@ -688,7 +688,7 @@ namespace PelraVel
                     Mailbox Destmailbox = new Mailbox(DestinationMail);
                     FolderId folderid2 = new FolderId(WellKnownFolderName.MsgFolderRoot, Destmailbox);
                     Debugger("Destination folder id ");
-                    Microsoft.Exchange.WebServices.Data.Folder root2 = Microsoft.Exchange.WebServices.Data.Folder.Bind(service, folderid2);
+                    Folder root2 = Folder.Bind(service, folderid2);
                     Debugger("Loading root folder");
                     root2.Load();
                 }
@@ -950,7 +950,7 @@ namespace PelraVel
                 string inp = "[" + outputTime + "]" + "\t" + str;
 
                 //getting executing path
-                string exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                string exepath = Assembly.GetExecutingAssembly().Location;
                 // This rebuilds the directory of the DLL with a trailing backslash, for example
                 // "C:\\app\\x.dll" becomes "C:\\app\\".
                 string[] path = exepath.Split('\\');
@@ -3154,7 +3154,7 @@ namespace PelraVel
                     if (taskrole != null)
                         tasksFields.TaskRole = taskrole.InnerText;
                     if (totalwork != null)
-                        tasksFields.TotalWork = totalwork != null ? totalwork.InnerText : null;
+                        tasksFields.TotalWork = totalwork.InnerText;
                     XmlNodeList attachmentNodes = xmlFile.SelectNodes("//AttachmentPath");
                     if (attachmentNodes != null)
                     {
